@@ -5,8 +5,6 @@
  * On failure errno holds the Windows error code, which .NET hands to GetLastWin32Error.
  */
 #define _GNU_SOURCE
-#include <ctype.h>
-#include <dirent.h>
 #include <dlfcn.h>
 #include <errno.h>
 #include <fcntl.h>
@@ -308,14 +306,10 @@ int FreeLibrary(intptr_t dll)
     return dlclose((void *)dll) == 0;
 }
 
-/* "section" or "section:key" in lower case, as iniparser keeps its names. */
+/* "section" or "section:key", as iniparser names its entries; it matches them without regard to case. */
 static const char *entry_name(char *entry, size_t size, const char *section, const char *key)
 {
     snprintf(entry, size, key ? "%s:%s" : "%s", section, key);
-    for (char *c = entry; *c; c++)
-    {
-        *c = tolower((unsigned char)*c);
-    }
     return entry;
 }
 
