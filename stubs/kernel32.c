@@ -23,6 +23,7 @@
 #define ERROR_PATH_NOT_FOUND 3
 #define ERROR_TOO_MANY_OPEN_FILES 4
 #define ERROR_ACCESS_DENIED 5
+#define ERROR_NOT_ENOUGH_MEMORY 8
 #define ERROR_INVALID_HANDLE 6
 #define ERROR_FILE_EXISTS 80
 #define ERROR_INVALID_PARAMETER 87
@@ -141,7 +142,7 @@ intptr_t CreateThread(void *security, int stacksize, void (*function)(void *), v
     pthread_attr_destroy(&attr);
     if (error != 0)
     {
-        return fail(ERROR_ACCESS_DENIED, 0);
+        return fail(ERROR_NOT_ENOUGH_MEMORY, 0);
     }
     *threadId = thread->tid;
     return new_handle(thread, -1);
