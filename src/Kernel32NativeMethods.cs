@@ -190,6 +190,7 @@ namespace Obdetec.System.Win32
         public static extern bool DeviceIoControl(IntPtr device, int controlCode, [In][MarshalAs(UnmanagedType.AsAny)] object input, int inputSize, [Out][MarshalAs(UnmanagedType.AsAny)] object output, int outputSize, out int influenced, ref NativeOverlapped overlapped);
 
         /// <summary>
+        /// Closes an open object handle.
         /// Use this for handles from CreateFile, OpenThread and CreateThread, and call it exactly
         /// once per handle. After closing, the same numeric value can be handed out for an
         /// unrelated object, so a second close may close the wrong one. Modules from LoadLibrary
@@ -197,9 +198,6 @@ namespace Obdetec.System.Win32
         /// thread.
         /// </summary>
         [DllImport("kernel32.dll", SetLastError = true)]
-        /// <summary>
-        /// Closes an open object handle.
-        /// </summary>
         public static extern bool CloseHandle(IntPtr handle);
 
         /// <summary>
