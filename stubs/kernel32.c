@@ -131,17 +131,21 @@ intptr_t CreateThread(void *security, int stacksize, void (*function)(void *), v
         pthread_attr_setstacksize(&attr, stacksize < PTHREAD_STACK_MIN ? PTHREAD_STACK_MIN : (size_t)stacksize);
     }
     pthread_mutex_lock(&lock);
-    thread->next = threads;
-    threads = thread;
     int error = pthread_create(&pthread, &attr, thread_main, thread);
     while (error == 0 && thread->tid == 0)
     {
         pthread_cond_wait(&changed, &lock);
     }
+    if (error == 0)
+    {
+        thread->next = threads;
+        threads = thread;
+    }
     pthread_mutex_unlock(&lock);
     pthread_attr_destroy(&attr);
     if (error != 0)
     {
+        free(thread);
         return fail(ERROR_NOT_ENOUGH_MEMORY, 0);
     }
     *threadId = thread->tid;
